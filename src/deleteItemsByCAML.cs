@@ -129,7 +129,7 @@ namespace DorneVik
 
             SPQuery query = new SPQuery();
 
-            bool allowUnsafeUpdates = false;
+            bool allowUnsafeUpdates = web.AllowUnsafeUpdates;
 
             try
             {

@@ -46,14 +46,15 @@ namespace DorneVik.Tests
         }
 
         [Theory]
-        [InlineData("00000000-0000-0000-0000-000000000001", DoneQuery)]
-        [InlineData("Tasks", DoneQuery)]
-        [InlineData(null, "<Where><Eq><FieldRef Name='Status'/></Where>")]
-        public void FaultsAndKeepsEveryItem(string listTitle, string caml)
+        [InlineData("00000000-0000-0000-0000-000000000001", DoneQuery, false)]
+        [InlineData("Tasks", DoneQuery, true)]
+        [InlineData(null, "<Where><Eq><FieldRef Name='Status'/></Where>", false)]
+        public void FaultsAndKeepsEveryItem(string listTitle, string caml, bool allowUnsafeUpdates)
         {
+            web.AllowUnsafeUpdates = allowUnsafeUpdates;
             Assert.Equal(ActivityExecutionStatus.Faulting, Run(listTitle, caml));
             Assert.Equal(3, list.Items.Count);
-            Assert.False(web.AllowUnsafeUpdates);
+            Assert.Equal(allowUnsafeUpdates, web.AllowUnsafeUpdates);
         }
 
         [Fact]
